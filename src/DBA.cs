@@ -920,6 +920,7 @@ namespace DALRALIA.DB
                     DataTable tt;
                     try { tt = c.Tables[p.Item1] ?? c.Tables.Add(); }
                     catch { tt = c.Tables.Add(); }
+                    tt.TableName = p.Item1;
                     tt.Merge(this.ExecuteGetDataByKeyValuePairs(p.Item2, p.Item3));
                 }
             }
@@ -962,6 +963,7 @@ namespace DALRALIA.DB
                     DataTable tt;
                     try { tt = c.Tables[p.Item1] ?? c.Tables.Add(); }
                     catch { tt = c.Tables.Add(); }
+                    tt.TableName = p.Item1;
                     tt.Merge(this.ExecuteGetDataByDbParameters(p.Item2, p.Item3));
                 }
             }
@@ -1584,6 +1586,7 @@ namespace DALRALIA.DB
 
             DataSet ds = new DataSet();
             ds.Merge(dataRows);
+            ds.Tables[0].TableName = dbTableName;
             return UpdateDataSetByDbParameters(ds, dbTableName, commandString, parameters);
         }
 

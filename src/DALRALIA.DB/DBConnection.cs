@@ -746,7 +746,7 @@ namespace DALRALIA.DB
             DataTable dataTable;
             try
             {
-                dataTable = dataSet.Tables[p1.Item1];
+                dataTable = dataSet.Tables[p1.Item1] ?? dataSet.Tables.Add();
             }
             catch { dataTable = dataSet.Tables.Add(); }
             dataTable.TableName = p1.Item1;
@@ -761,9 +761,10 @@ namespace DALRALIA.DB
                 {
                     try
                     {
-                        dataTable = dataSet.Tables[item.Item1];
+                        dataTable = dataSet.Tables[item.Item1] ?? dataSet.Tables.Add();
                     }
                     catch { dataTable = dataSet.Tables.Add(); }
+                    dataTable.TableName = item.Item1;
                     dataTable.Merge(conn.GetDataTableByKeyValuePairs(item.Item2, new KeyValuePair<string, object>[] { item.Item3 }));
                 }
             }
@@ -793,7 +794,7 @@ namespace DALRALIA.DB
             DataTable dataTable;
             try
             {
-                dataTable = dataSet.Tables[p1.Item1];
+                dataTable = dataSet.Tables[p1.Item1] ?? dataSet.Tables.Add();
             }
             catch { dataTable = dataSet.Tables.Add(); }
             dataTable.TableName = p1.Item1;
@@ -808,9 +809,10 @@ namespace DALRALIA.DB
                 {
                     try
                     {
-                        dataTable = dataSet.Tables[item.Item1];
+                        dataTable = dataSet.Tables[item.Item1] ?? dataSet.Tables.Add();
                     }
                     catch { dataTable = dataSet.Tables.Add(); }
+                    dataTable.TableName = item.Item1;
                     dataTable.Merge(conn.GetDataTableByDbParameters(item.Item2, new DbParameter[] { item.Item3 }));
                 }
             }
@@ -1337,6 +1339,7 @@ namespace DALRALIA.DB
             {
                 DataSet dataset = new DataSet();
                 dataset.Merge(dataRows);
+                dataset.Tables[0].TableName = dbTableName;
                 return conn.UpdateDataSetByDbParameters(dataset, dbTableName, commandString, parameters);
             }
         }

@@ -687,6 +687,11 @@ namespace DALRALIA.DB {
         conn.Open();
       }
       DBFactory.DeriveProcedureParameters(conn, cmd);
+      var mValues = parameters.ToSortedList();
+      foreach (DbParameter mParam in cmd.Parameters) {
+        if (mParam.Direction == ParameterDirection.Input || mParam.Direction == ParameterDirection.InputOutput)
+          mParam.Value = mValues.ContainsKey(mParam.ParameterName) && mValues[mParam.ParameterName] != null ? mValues[mParam.ParameterName] : DBNull.Value;
+      }
       return cmd;
     }
 

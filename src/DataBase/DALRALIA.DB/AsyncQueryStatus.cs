@@ -1,0 +1,14 @@
+namespace DALRALIA.DB
+{
+    /// <summary>
+    /// 异步查询状态
+    /// </summary>
+    public enum AsyncQueryStatus
+    {
+        None,
+        QueryProcessing,
+        QueryEnd,
+        Suspended,
+        Aborted
+    }
+}
