@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace DALRALIA.DB
+{
+    public class AsyncQueryTests : DbTest
+    {
+        private const string Sql = "SELECT * FROM T_ASYNC WHERE ID > @ID ORDER BY ID";
+
+        [Fact]
+        public void SessionsReadInBatchesAbortAndTimeOut()
+        {
+            Items("T_ASYNC", 5);
+            Guid id = Dba.BeginAsyncQueryByKeyValuePairs(TimeSpan.FromMinutes(1), Sql, P("ID", 0));
+            var statuses = new List<AsyncQueryStatus>();
+            int rows = 0;
+            AsyncQueryResultData batch;
+            do
+            {
+                batch = Dba.GetAsyncQueryResult(id, 2);
+                statuses.Add(batch.Status);
+                rows += batch.Result.Tables[0].Rows.Count;
+            } while (batch.Status == AsyncQueryStatus.QueryProcessing && statuses.Count < 10);
+            Assert.Equal("QueryProcessing,QueryProcessing,QueryEnd", string.Join(",", statuses));
+            Assert.Equal(5, rows);
+
+            Guid aborted = Dba.BeginAsyncQueryByDbParameters(TimeSpan.FromMinutes(1), Sql, new MySqlParameter("@ID", 0));
+            Dba.AbortAsyncQuery(aborted);
+            batch = Dba.GetAsyncQueryResult(aborted, 2);
+            Assert.Equal(AsyncQueryStatus.QueryEnd, batch.Status);
+            Assert.Empty(batch.Result.Tables[0].Rows);
+
+            Guid expired = Dba.BeginAsyncQuery(TimeSpan.FromMilliseconds(300), "SELECT * FROM T_ASYNC");
+            Thread.Sleep(2500);
+            batch = Dba.GetAsyncQueryResult(expired, 2);
+            Assert.Equal(AsyncQueryStatus.QueryEnd, batch.Status);
+            Assert.Empty(batch.Result.Tables[0].Rows);
+        }
+
+        private static List<int> Collect(AsyncQuery query, ManualResetEventSlim first, ManualResetEventSlim ended)
+        {
+            var ids = new List<int>();
+            query.DataReceived += (sender, e) =>
+            {
+                lock (ids)
+                {
+                    foreach (DataRow row in e.ReceivedData.Rows) ids.Add(Convert.ToInt32(row["ID"]));
+                }
+                first.Set();
+                if (e.QueryResult == AsyncQueryStatus.QueryEnd) ended.Set();
+            };
+            return ids;
+        }
+
+        [Fact]
+        public void TimerModeDeliversEveryRowThenEnds()
+        {
+            Items("T_ASYNC", 5);
+            var first = new ManualResetEventSlim();
+            var ended = new ManualResetEventSlim();
+            var changes = new List<AsyncQueryStatus>();
+            using (var query = new AsyncQuery(2, Name))
+            {
+                List<int> ids = Collect(query, first, ended);
+                query.StatusChanged += (sender, e) => changes.Add(e.NewStatus);
+                query.StartQuery(TimeSpan.FromMinutes(1), true, Sql, new[] { P("ID", 0) });
+                Assert.True(ended.Wait(10000));
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, ids);
+            }
+            Assert.Contains(AsyncQueryStatus.QueryProcessing, changes);
+        }
+
+        [Fact]
+        public void ManualModeReadsOneBatchPerCall()
+        {
+            Items("T_ASYNC", 5);
+            using (var query = new AsyncQuery(2, Name))
+            {
+                List<int> ids = Collect(query, new ManualResetEventSlim(), new ManualResetEventSlim());
+                query.StartQuery(TimeSpan.FromMinutes(1), false, Sql, new[] { P("ID", 0) });
+                Assert.Equal(AsyncQueryStatus.QueryProcessing, query.QueryNext());
+                Assert.Equal(AsyncQueryStatus.QueryProcessing, query.QueryNext());
+                Assert.Equal(AsyncQueryStatus.QueryEnd, query.QueryNext());
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, ids);
+            }
+        }
+
+        [Fact]
+        public void SuspendedQueryWaitsUntilResumed()
+        {
+            Items("T_ASYNC", 8);
+            var first = new ManualResetEventSlim();
+            var ended = new ManualResetEventSlim();
+            using (var query = new AsyncQuery(1, Name))
+            {
+                List<int> ids = Collect(query, first, ended);
+                query.StartQuery(TimeSpan.FromMinutes(1), true, Sql, new[] { P("ID", 0) });
+                Assert.True(first.Wait(10000));
+                Thread.Sleep(50);
+                query.Suspend();
+                Assert.Equal(AsyncQueryStatus.Suspended, query.Status);
+                int seen;
+                lock (ids) seen = ids.Count;
+                Thread.Sleep(600);
+                lock (ids) Assert.Equal(seen, ids.Count);
+                Assert.False(ended.IsSet);
+
+                query.Resume();
+                Assert.True(ended.Wait(10000));
+                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8 }, ids);
+            }
+        }
+    }
+}

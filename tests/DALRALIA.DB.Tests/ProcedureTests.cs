@@ -1,0 +1,33 @@
+using System;
+using System.Data;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace DALRALIA.DB
+{
+    public class ProcedureTests : DbTest
+    {
+        [Fact]
+        public void ProceduresGiveBackOutputsAndTables()
+        {
+            Procedures();
+            Assert.Equal("item 2", Dba.ExecuteProcedureByKeyValuePairs("P_NAME", P("@pid", 2))["@pname"]);
+
+            var output = new MySqlParameter("@pname", MySqlDbType.VarChar, 50) { Direction = ParameterDirection.Output };
+            Assert.Equal("item 3", Dba.ExecuteProcedureByDbParameters("P_NAME", new MySqlParameter("@pid", 3), output)["@pname"]);
+
+            Assert.Equal(new[] { 2, 3 }, Ids(Dba.ExecuteProcedureGetTable("P_LIST", new MySqlParameter("@pid", 2))));
+            Assert.Contains("参数为空", Assert.Throws<Exception>(() => Dba.ExecuteProcedureGetTable("P_LIST")).Message);
+        }
+
+        [Fact]
+        public void ProcedureOnAConnectionGetsTheCallersValues()
+        {
+            Procedures();
+            using (var conn = Open())
+            {
+                Assert.Equal("item 2", conn.ExecuteProcedureByKeyValuePairs("P_NAME", P("@pid", 2))["@pname"]);
+            }
+        }
+    }
+}
