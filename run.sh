@@ -27,7 +27,7 @@ GRANT ALL ON dal.* TO 'dal'@'localhost';
 SQL
 
 case "${1:-test}" in
-  test) dotnet test DALRALIA.DB.sln ;;
+  test) dotnet test DALRALIA.DB.slnx ;;
   example)
     dotnet build examples/DALRALIA.DB.Example/DALRALIA.DB.Example.csproj
     mono examples/DALRALIA.DB.Example/bin/Debug/net48/DALRALIA.DB.Example.exe ;;
