@@ -331,7 +331,7 @@ namespace DALRALIA.DB
         /// <returns>影响的记录数量</returns>
         public int ExecuteNoQuery(string commandString, params object[] parameters)
         {
-            return ExecuteNoQueryByKeyValuePairs(string.Format(commandString, parameters));
+            return ExecuteNoQueryByKeyValuePairs(DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
 
@@ -381,7 +381,7 @@ namespace DALRALIA.DB
 
         public object ExecuteScalar(string commandString, params object[] parameters)
         {
-            return ExecuteScalarByKeyValuePairs(string.Format(commandString, parameters));
+            return ExecuteScalarByKeyValuePairs(DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
 
         /// <summary>
@@ -394,7 +394,7 @@ namespace DALRALIA.DB
 
         public T ExecuteScalar<T>(string commandString, params object[] parameters)
         {
-            object ret = ExecuteScalarByKeyValuePairs(string.Format(commandString, parameters));
+            object ret = ExecuteScalarByKeyValuePairs(DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
             if (ret == System.Convert.DBNull || ret == null)
                 return default(T);
             else
@@ -523,10 +523,12 @@ namespace DALRALIA.DB
                             ret = this.dbAccess.ExecuteProcedure(procedureName, new DbParameter[] { });
                         else
                             ret = this.dbAccess.ExecuteProcedure(procedureName, parameters);
+                        transactionScope.Commit();
                         return ret;
                     }
                     catch (Exception ex)
                     {
+                        transactionScope.Rollback();
                         throw ex;
                     }
                 }
@@ -612,18 +614,18 @@ namespace DALRALIA.DB
         /// 执行一个数据库过程，通过参数数组描述
         /// </summary>
         /// <param name="procedureName">过程名</param>
-        /// <param name="parameters">参数描述</param>
+        /// <param name="parameters">参数描述, 每项为KeyValuePair(参数名, 值)</param>
         /// <returns>数据库过程返回的结果集描述</returns>
         /// <remarks>
         /// <![CDATA[
         ///sqlParme[0] = new OracleParameter("pCursor", OracleType.Cursor);  
         ///sqlParme[0].Direction = ParameterDirection.Output;
-        ///DBFactory.Default.ExecuteProcedure("GET_ALERT_RULES_LIST", "pcursor", OracleType.Cursor, ParameterDirection.Output);
+        ///DBFactory.Default.ExecuteProcedure("GET_ALERT_RULES_LIST", new KeyValuePair<string, object>("pcursor", null));
         /// ]]>
         /// </remarks>
         public SortedList<String, object> ExecuteProcedure(string procedureName, params object[] parameters)
         {
-            return ExecuteProcedureByKeyValuePairs(string.Format(procedureName, parameters));
+            return ExecuteProcedureByKeyValuePairs(procedureName, Array.ConvertAll(parameters, p => (KeyValuePair<string, object>)p));
         }
         #endregion
 
@@ -681,7 +683,7 @@ namespace DALRALIA.DB
         public DataSet ExecuteGetDataSetSchema(string commandString, params object[] parameters)
         {
 
-            return ExecuteGetDataSetSchemaByKeyValuePairs(string.Format(commandString, parameters));
+            return ExecuteGetDataSetSchemaByKeyValuePairs(DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
 
         #endregion
@@ -763,7 +765,7 @@ namespace DALRALIA.DB
         /// </remarks>
         public DataSet ExecuteGetDataSet(string commandString, params object[] parameters)
         {
-            return ExecuteGetDataSetByKeyValuePairs(string.Format(commandString, parameters));
+            return ExecuteGetDataSetByKeyValuePairs(DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
         #region ExecuteGetData
@@ -1380,7 +1382,7 @@ namespace DALRALIA.DB
         /// <returns>event返回受影响的行数</returns>
         public int UpdateDataSet(DataSet dataset, string dbTableName, string commandstring, params object[] parameters)
         {
-            return UpdateDataSetByKeyValuePairs(dataset, dbTableName, string.Format(commandstring, parameters));
+            return UpdateDataSetByKeyValuePairs(dataset, dbTableName, DbUtil.FormatParameters(commandstring, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
 
@@ -1442,7 +1444,7 @@ namespace DALRALIA.DB
         /// <returns>event返回受影响的行数</returns>
         public int UpdateDataTable(DataTable table, string dbTableName, string commandString, params object[] parameters)
         {
-            return UpdateDataTableByKeyValuePairs(table, dbTableName, string.Format(commandString, parameters));
+            return UpdateDataTableByKeyValuePairs(table, dbTableName, DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
 
@@ -1518,7 +1520,7 @@ namespace DALRALIA.DB
         /// </remarks>
         public int UpdateRow(DataRow datarow, string dbTableName, string commandString, params object[] parameters)
         {
-            return UpdateRowByKeyValuePairs(datarow, dbTableName, string.Format(commandString, parameters));
+            return UpdateRowByKeyValuePairs(datarow, dbTableName, DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
 
@@ -1602,7 +1604,7 @@ namespace DALRALIA.DB
         public int UpdateRows(DataRow[] dataRows, string dbTableName, string commandString, params object[] parameters)
         {
             return UpdateRowsByKeyValuePairs(dataRows, dbTableName,
-                string.Format(commandString, parameters));
+                DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
         #endregion
         /// <summary>
@@ -1626,7 +1628,7 @@ namespace DALRALIA.DB
         }
         public Guid BeginAsyncQuery(TimeSpan timeout, string commandString, params object[] parameters)
         {
-            return BeginAsyncQueryByKeyValuePairs(timeout, string.Format(commandString, parameters));
+            return BeginAsyncQueryByKeyValuePairs(timeout, DbUtil.FormatParameters(commandString, ParameterChar, parameters, out var pairs), pairs);
         }
 
         public Guid BeginAsyncQueryByKeyValuePairs(string commandString, params KeyValuePair<string, object>[] parameters)

@@ -337,11 +337,11 @@ namespace DALRALIA.DB
         /// </summary>
         /// <param name="conn">数据库连接对象</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <returns>受影响行数</returns>
         public static int ExecuteNonQuery(this DbConnection conn, string commandString, params object[] parameters)
         {
-            return conn.ExecuteNonQueryByKeyValuePairs(string.Format(commandString, parameters));
+            return conn.ExecuteNonQueryByKeyValuePairs(conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
 
         #endregion ExecuteNonQuery // 执行增删改
@@ -375,7 +375,7 @@ namespace DALRALIA.DB
         public static T ExecuteScalarByKeyValuePairs<T>(this DbConnection conn, string commandString, params KeyValuePair<string, object>[] parameters)
         {
             object scalar = conn.ExecuteScalarByKeyValuePairs(commandString, parameters);
-            if (scalar == Convert.DBNull)
+            if (scalar == Convert.DBNull || scalar == null)
                 return default(T);
             else
                 return (T)Convert.ChangeType(scalar, typeof(T));
@@ -386,11 +386,11 @@ namespace DALRALIA.DB
         /// </summary>
         /// <param name="conn">数据库连接对象</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <returns>返回查询操作的结果，即在结果集第一行第一列没有返回任何内容</returns>
         public static object ExecuteScalar(this DbConnection conn, string commandString, params object[] parameters)
         {
-            return conn.ExecuteScalarByKeyValuePairs(string.Format(commandString, parameters));
+            return conn.ExecuteScalarByKeyValuePairs(conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
 
         /// <summary>
@@ -398,13 +398,13 @@ namespace DALRALIA.DB
         /// </summary>
         /// <param name="conn">数据库连接对象</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <typeparam name="T">返回值类型</typeparam>
         /// <returns>返回查询操作的结果，即在结果集第一行第一列没有返回任何内容</returns>
         public static T ExecuteScalar<T>(this DbConnection conn, string commandString, params object[] parameters)
         {
-            object scalar = conn.ExecuteScalarByKeyValuePairs(string.Format(commandString, parameters));
-            if (scalar == Convert.DBNull)
+            object scalar = conn.ExecuteScalarByKeyValuePairs(conn.FormatParameters(commandString, parameters, out var pairs), pairs);
+            if (scalar == Convert.DBNull || scalar == null)
                 return default(T);
             else
                 return (T)Convert.ChangeType(scalar, typeof(T));
@@ -436,7 +436,7 @@ namespace DALRALIA.DB
         public static T ExecuteScalarByDbParameters<T>(this DbConnection conn, string commandString, params DbParameter[] parameters)
         {
             object scalar = conn.ExecuteScalarByDbParameters(commandString, parameters);
-            if (scalar == Convert.DBNull)
+            if (scalar == Convert.DBNull || scalar == null)
                 return default(T);
             else
                 return (T)Convert.ChangeType(scalar, typeof(T));
@@ -505,7 +505,7 @@ namespace DALRALIA.DB
         }
 
         /// <summary>
-        /// 根据[替换作为符串组件]执行存储过程
+        /// 根据[参数值数组]执行存储过程
         /// </summary>
         /// <param name="conn">数据库连接对象</param>
         /// <param name="procedureName">存储过程名称</param>
@@ -513,7 +513,7 @@ namespace DALRALIA.DB
         /// <returns>存储过程返回结果</returns>
         public static SortedList<string, object> ExecuteProcedure(this DbConnection conn, string procedureName, params object[] parameters)
         {
-            return conn.ExecuteProcedureByKeyValuePairs(string.Format(procedureName, parameters));
+            return conn.ExecuteProcedureByKeyValuePairs(procedureName, Array.ConvertAll(parameters, p => (KeyValuePair<string, object>)p));
         }
 
         #endregion ExecuteProcedure // 执行存储过程
@@ -561,7 +561,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         public static DataSet GetDataSetSchema(this DbConnection conn, string commandString, params object[] parameters)
         {
-            return conn.GetDataSetSchemaByKeyValuePairs(string.Format(commandString, parameters));
+            return conn.GetDataSetSchemaByKeyValuePairs(conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
         #endregion GetDataSetSchema // 根据命令文本生成架构
 
@@ -636,7 +636,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         public static DataSet GetDataSet(this DbConnection conn, string commandString, params object[] parameters)
         {
-            return conn.GetDataSetByKeyValuePairs(string.Format(commandString, parameters));
+            return conn.GetDataSetByKeyValuePairs(conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
         #endregion GetDataSet // 根据命令文本生成DataSet数据集
 
@@ -703,7 +703,7 @@ namespace DALRALIA.DB
         /// </summary>
         /// <param name="conn">数据库连接</param>
         /// <param name="commandString">命令字符串</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <returns></returns>
         public static DataTable GetDataTable(this DbConnection conn, string commandString, params object[] parameters)
         {
@@ -716,7 +716,7 @@ namespace DALRALIA.DB
         /// </summary>
         /// <param name="conn">数据库连接</param>
         /// <param name="commandString">命令字符串</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <typeparam name="T">数据表类型</typeparam>
         /// <returns></returns>
         public static T GetDataTable<T>(this DbConnection conn, string commandString, params object[] parameters) where T : DataTable, new()
@@ -933,7 +933,7 @@ namespace DALRALIA.DB
         /// <param name="allowNull">是否允许为空</param>
         /// <param name="allowMultiRow">是否允许多行</param>
         /// <param name="commandString">命令字符串</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <returns></returns>
         public static DataRow GetDataRow(this DbConnection conn, bool allowNull, bool allowMultiRow, string commandString, params object[] parameters)
         {
@@ -956,7 +956,7 @@ namespace DALRALIA.DB
         /// <param name="allowNull">是否允许为空</param>
         /// <param name="allowMultiRow">是否允许多行</param>
         /// <param name="commandString">命令字符串</param>
-        /// <param name="parameters">命令参数(替换作为符串组件)</param>
+        /// <param name="parameters">命令参数(按位置绑定到{0},{1}...)</param>
         /// <typeparam name="T">DataTable类型</typeparam>
         /// <typeparam name="R">DataRow类型</typeparam>
         /// <returns></returns>
@@ -1091,11 +1091,11 @@ namespace DALRALIA.DB
         /// <param name="dataset">要更新的非空数据集。如果数据集存在未提交的新记录(RowState为Added)，会向对应表插入记录</param>
         /// <param name="dbTableName">指定数据源中用于生成SQL语句的表名称，如果为空，将直接使用数据集中的第一张表进行更新</param>
         /// <param name="commandstring">命令文本</param>
-        /// <param name="parameters">替代字符串组件参数</param>
+        /// <param name="parameters">按位置绑定到{0},{1}...的参数</param>
         /// <returns>受影响的行数</returns>
         public static int UpdateDataSet(this DbConnection conn, DataSet dataset, string dbTableName, string commandstring, params object[] parameters)
         {
-            return conn.UpdateDataSetByKeyValuePairs(dataset, dbTableName, string.Format(commandstring, parameters));
+            return conn.UpdateDataSetByKeyValuePairs(dataset, dbTableName, conn.FormatParameters(commandstring, parameters, out var pairs), pairs);
         }
 
         #endregion UpdateDataSet // 更新DataSet数据集
@@ -1158,11 +1158,11 @@ namespace DALRALIA.DB
         /// <param name="table">待更新DataTable</param>
         /// <param name="dbTableName">数据库目标表名</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">替代字符串组件参数</param>
+        /// <param name="parameters">按位置绑定到{0},{1}...的参数</param>
         /// <returns></returns>
         public static int UpdateDataTable(this DbConnection conn, DataTable table, string dbTableName, string commandString, params object[] parameters)
         {
-            return conn.UpdateDataTableByKeyValuePairs(table, dbTableName, string.Format(commandString, parameters));
+            return conn.UpdateDataTableByKeyValuePairs(table, dbTableName, conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
 
         #endregion UpdateDataTable // 更新DataTable数据集
@@ -1247,11 +1247,11 @@ namespace DALRALIA.DB
         /// <param name="datarow">要更新的数据行，如果RowState为Added也会更新至数据库</param>
         /// <param name="dbTableName">数据库目标表名</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">替代字符串组件参数</param>
+        /// <param name="parameters">按位置绑定到{0},{1}...的参数</param>
         /// <returns></returns>
         public static int UpdateRow(this DbConnection conn, DataRow datarow, string dbTableName, string commandString, params object[] parameters)
         {
-            return conn.UpdateRowByKeyValuePairs(datarow, dbTableName, string.Format(commandString, parameters));
+            return conn.UpdateRowByKeyValuePairs(datarow, dbTableName, conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
 
         #endregion UpdateRowByFormatString // 根据[替代字符串组件]更新单行
@@ -1355,11 +1355,11 @@ namespace DALRALIA.DB
         /// <param name="dataRows">要更新的数据行，如果RowState为Added也会更新至数据库</param>
         /// <param name="dbTableName">数据库目标表名</param>
         /// <param name="commandString">命令文本</param>
-        /// <param name="parameters">替代字符串组件参数</param>
+        /// <param name="parameters">按位置绑定到{0},{1}...的参数</param>
         /// <returns></returns>
         public static int UpdateRows(this DbConnection conn, DataRow[] dataRows, string dbTableName, string commandString, params object[] parameters)
         {
-            return conn.UpdateRowsByKeyValuePairs(dataRows, dbTableName, string.Format(commandString, parameters));
+            return conn.UpdateRowsByKeyValuePairs(dataRows, dbTableName, conn.FormatParameters(commandString, parameters, out var pairs), pairs);
         }
 
         #endregion UpdateRows // 根据[替代字符串组件]更新多行

@@ -171,6 +171,7 @@ namespace DALRALIA.DB {
           break;
         }
         mIndex = mCmdLoopStr.IndexOf("'");
+        if (mIndex < 0) break;
         mStrInSQL = mCmdLoopStr.Substring(0, mIndex);
         if (mStrInSQL.Trim().Length > 0) mStringListInSQL.Add(mStrInSQL);
         mCmdLoopStr = mCmdLoopStr.Substring(mIndex + 1);
@@ -375,7 +376,7 @@ namespace DALRALIA.DB {
       var mTypes = mCommandBuilder.GetTypes();
       Type mCommandsBuilderInstanceType = null;
       foreach (var mType in mTypes) {
-        if (mType.FullName.EndsWith("CommandBuilder")) {
+        if (mType.FullName.EndsWith("CommandBuilder") && mType.GetMethod("DeriveParameters", new[] { command.GetType() }) != null) {
           mCommandsBuilderInstanceType = mType;
           break;
         }
@@ -531,7 +532,7 @@ namespace DALRALIA.DB {
         mProcessStrInSQL1 = string.Format(INORACLEPREFIX, paramValues.Keys[mRRow]);
         mProcessStrInSQL2 = string.Format(INPREFIXNoSpace, paramValues.Keys[mRRow]);
         var mProcessStrInORASQL2 = string.Format(INORACLEPREFIXNoSpace, paramValues.Keys[mRRow]);
-        if (mCmdLoopStr.Contains(mProcessStrInloop) || mCmdLoopStr.Contains(mProcessStrInSQL1)) {
+        if (mCmdLoopStr.Contains(mProcessStrInloop) || mCmdLoopStr.Contains(mProcessStrInSQL1) || mCmdLoopStr.Contains(mProcessStrInSQL2) || mCmdLoopStr.Contains(mProcessStrInORASQL2)) {
           #region Make New sql string
 
           mParamSegment = paramValues.Values[mRRow].ToString().Trim(new char[] { ',', '\'' });// *New Change \'\''
@@ -585,8 +586,8 @@ namespace DALRALIA.DB {
           mConvertstr = mConvertstr
             .Replace(mProcessStrInloop, " IN (" + mParamSegment + ") ")
             .Replace(mProcessStrInSQL1, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQL2, " (" + mParamSegment + ") ")
-            .Replace(mProcessStrInORASQL2, " (" + mParamSegment + ") ")
+            .Replace(mProcessStrInSQL2, " IN (" + mParamSegment + ") ")
+            .Replace(mProcessStrInORASQL2, " IN (" + mParamSegment + ") ")
             ;
 
           #endregion Make New sql string
@@ -654,6 +655,18 @@ namespace DALRALIA.DB {
         if (!mExistsParam) mParameterList.Add(mPara);
       }
       return mParameterList.ToArray();
+    }
+
+    /// <summary>
+    /// 命令文本中的{0},{1}...换成参数P0,P1...(以parameterChar开头), 值作为键值对参数绑定, 不拼接到SQL中
+    /// </summary>
+    public static string FormatParameters(string commandString, char parameterChar, object[] values, out KeyValuePair<string, object>[] parameters) {
+      parameters = values.Select((mValue, mIndex) => new KeyValuePair<string, object>("P" + mIndex, mValue)).ToArray();
+      return string.Format(commandString, parameters.Select(mParam => (object)(parameterChar + mParam.Key)).ToArray());
+    }
+
+    public static string FormatParameters(this DbConnection conn, string commandString, object[] values, out KeyValuePair<string, object>[] parameters) {
+      return FormatParameters(commandString, conn.GetType().Namespace.Contains("Oracle") ? ':' : '@', values, out parameters);
     }
 
     #endregion "Private Core Methods"
@@ -804,7 +817,9 @@ namespace DALRALIA.DB {
       var mDbSchemaTable = dataReader.GetSchemaTable();
       var mKeys = new List<DataColumn>();
       foreach (DataRow mDrow in mDbSchemaTable.Rows) {
-        var mCol = mTable.Columns.Add(mDrow.Field<string>("ColumnName"));
+        var mColumnName = mDrow.Field<string>("ColumnName");
+        for (var mi = 1; mTable.Columns.Contains(mColumnName); mi++) mColumnName = mDrow.Field<string>("ColumnName") + mi; //同名列依次命名为ID1,ID2...
+        var mCol = mTable.Columns.Add(mColumnName);
         mCol.DataType = mDrow.Field<Type>("DataType");
         mCol.AllowDBNull = mDrow.Field<Boolean>("AllowDBNull");
         mCol.Unique = false;

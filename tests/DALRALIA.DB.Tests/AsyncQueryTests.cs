@@ -41,6 +41,30 @@ namespace DALRALIA.DB
             Assert.Empty(batch.Result.Tables[0].Rows);
         }
 
+        [Fact]
+        public void SessionsReadJoinsAndTimeOutWhileRefreshed()
+        {
+            Items("T_ASYNC", 2);
+            Guid join = Dba.BeginAsyncQuery("SELECT A.ID, B.ID FROM T_ASYNC A JOIN T_ASYNC B ON B.ID = A.ID ORDER BY A.ID");
+            DataTable joined = Dba.GetAsyncQueryResult(join, 5).Result.Tables[0];
+            Assert.Equal(new[] { 1, 2 }, Ids(joined));
+            Assert.Equal(2, joined.Columns.Count);
+
+            var access = new MySqlAccess(Name);
+            Guid id = access.BeginAsyncQuery(TimeSpan.FromMilliseconds(300), "SELECT * FROM T_ASYNC", new KeyValuePair<string, object>[0]);
+            var refreshed = new ManualResetEventSlim();
+            int timeouts = 0;
+            access.Adapter.SessionList.SessionTimeout += (sender, e) =>
+            {
+                if (Interlocked.Increment(ref timeouts) > 1) return;
+                new Thread(() => { access.Adapter.SessionList.RefreshSession(id); refreshed.Set(); }) { IsBackground = true }.Start();
+                refreshed.Wait(2000);
+            };
+            Thread.Sleep(2500);
+            Assert.True(refreshed.IsSet);
+            Assert.False(access.Adapter.SessionList.Contains(id));
+        }
+
         private static List<int> Collect(AsyncQuery query, ManualResetEventSlim first, ManualResetEventSlim ended)
         {
             var ids = new List<int>();
@@ -86,6 +110,7 @@ namespace DALRALIA.DB
                 Assert.Equal(AsyncQueryStatus.QueryProcessing, query.QueryNext());
                 Assert.Equal(AsyncQueryStatus.QueryEnd, query.QueryNext());
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, ids);
+                Assert.Equal(AsyncQueryStatus.QueryEnd, query.Status);
             }
         }
 

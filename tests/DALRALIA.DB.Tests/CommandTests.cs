@@ -22,11 +22,11 @@ namespace DALRALIA.DB
             Items("T_CMD", 0);
             Assert.Equal(1, Dba.ExecuteNoQueryByKeyValuePairs("INSERT INTO T_CMD (ID, NAME) VALUES (@ID, @NAME)", P("ID", 1), P("NAME", "a")));
             Assert.Equal(1, Dba.ExecuteNoQueryByDbParameters("INSERT INTO T_CMD (ID, NAME) VALUES (@ID, @NAME)", new MySqlParameter("@ID", 2), new MySqlParameter("@NAME", "b")));
-            Assert.Equal(1, Dba.ExecuteNoQuery("INSERT INTO T_CMD (ID, NAME) VALUES ({0}, '{1}')", 3, "c"));
+            Assert.Equal(1, Dba.ExecuteNoQuery("INSERT INTO T_CMD (ID, NAME) VALUES ({0}, {1})", 3, "c'd"));
 
-            Assert.Equal("a", Dba.ExecuteScalarByKeyValuePairs<string>("SELECT NAME FROM T_CMD WHERE ID = @ID", P("ID", 1)));
+            Assert.Equal("a", Dba.ExecuteScalarByKeyValuePairs<string>("SELECT NAME FROM T_CMD WHERE ID = @ID /* the item's name */", P("ID", 1)));
             Assert.Equal("b", Dba.ExecuteScalarByDbParameters<string>("SELECT NAME FROM T_CMD WHERE ID = @ID", new MySqlParameter("@ID", 2)));
-            Assert.Equal("c", Dba.ExecuteScalar<string>("SELECT NAME FROM T_CMD WHERE ID = {0}", 3));
+            Assert.Equal("c'd", Dba.ExecuteScalar<string>("SELECT NAME FROM T_CMD WHERE ID = {0}", 3));
             Assert.Equal(0, Dba.ExecuteScalarByKeyValuePairs<int>("SELECT MAX(ID) FROM T_CMD WHERE ID > @ID", P("ID", 9)));
         }
 
@@ -36,6 +36,7 @@ namespace DALRALIA.DB
             Items("T_TYPED", 5);
             Assert.Equal(new[] { 2, 3 }, Ids(Dba.ExecuteGetDataByKeyValuePairs("SELECT * FROM T_TYPED WHERE ID > @ID AND ID < @MAX ORDER BY ID", P("ID", 1), P("MAX", 4))));
             Assert.Equal(new[] { 1, 4 }, Ids(Dba.ExecuteGetDataByKeyValuePairs("SELECT * FROM T_TYPED WHERE ID IN (@IDS) ORDER BY ID", P("IDS", new[] { 1, 4 }))));
+            Assert.Equal(new[] { 1, 4 }, Ids(Dba.ExecuteGetDataByKeyValuePairs("SELECT * FROM T_TYPED WHERE ID IN(@IDS) ORDER BY ID", P("IDS", new[] { 1, 4 }))));
             Assert.Equal(new[] { 2, 5 }, Ids(Dba.ExecuteGetDataByKeyValuePairs("SELECT * FROM T_TYPED WHERE NAME IN (@NAMES) ORDER BY ID", P("NAMES", new[] { "item 2", "item 5" }))));
 
             const string optional = "SELECT * FROM T_TYPED WHERE (/*? NAME < NAME = @NAME | 1=1 >*/) ORDER BY ID";

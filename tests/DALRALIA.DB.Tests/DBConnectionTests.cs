@@ -20,6 +20,11 @@ namespace DALRALIA.DB
                 Assert.Equal(1, conn.UpdateDataTable(t, "T_CONN"));
                 Assert.Equal("three", conn.ExecuteScalarByKeyValuePairs<string>("SELECT NAME FROM T_CONN WHERE ID = @ID", P("ID", 3)));
                 Assert.Equal(3, conn.GetCount("T_CONN", ""));
+
+                conn.Open();
+                Assert.Equal(1, conn.ExecuteNonQuery("UPDATE T_CONN SET NAME = {0} WHERE ID = {1}", "it's two", 2));
+                Assert.Equal("it's two", conn.ExecuteScalar<string>("SELECT NAME FROM T_CONN WHERE ID = {0}", 2));
+                Assert.Equal(0, conn.ExecuteScalarByKeyValuePairs<int>("SELECT ID FROM T_CONN WHERE ID = @ID", P("ID", 9)));
             }
         }
     }

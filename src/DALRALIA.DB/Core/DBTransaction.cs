@@ -47,6 +47,11 @@ namespace DALRALIA.DB
         }
 
 
+        /// <summary>
+        /// 内层事务作用域已回滚, 只能回滚不能提交
+        /// </summary>
+        internal bool RollbackOnly { get; set; }
+
         internal static DBTransaction GetCurrentTransaction(string dbConnStringName)
         {
             try

@@ -66,6 +66,11 @@ namespace DALRALIA.DB
             if (transaction != null)
             {
                 submitted = true;
+                if (transaction.RollbackOnly)
+                {
+                    transaction.Rollback();
+                    throw new InvalidOperationException("内层事务作用域已回滚, 事务无法提交!");
+                }
                 transaction.Commit();
             }
         }
@@ -75,7 +80,11 @@ namespace DALRALIA.DB
         /// </summary>
         public void Rollback()
         {
-            if (!isTopMostScope) return;
+            if (!isTopMostScope)
+            {
+                if (transaction != null) transaction.RollbackOnly = true;
+                return;
+            }
             if (transaction != null)
             {
                 submitted = true;
@@ -88,11 +97,17 @@ namespace DALRALIA.DB
         {
             if (!isTopMostScope)
                 return;
-            if (!submitted)
+            try
             {
-                Commit();
+                if (!submitted)
+                {
+                    Rollback();
+                }
             }
-            DBTransaction.DisposeTransaction(ID);
+            finally
+            {
+                DBTransaction.DisposeTransaction(ID);
+            }
         }
 
     }

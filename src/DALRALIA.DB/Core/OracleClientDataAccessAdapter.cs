@@ -27,7 +27,8 @@ namespace DALRALIA.DB
             }
             catch (Exception)
             {
-               
+                conn.Dispose();
+                throw;
             }
         }
 
@@ -39,6 +40,7 @@ namespace DALRALIA.DB
             var conn = new OracleConnection(ConnectionString);
             if (ConnectionString.ToUpper().Contains("SYSDBA") || DBA.AlterCurrentSchema)
             {
+                conn.Open();
                 AlterSession(conn,DBA.DefaultSchemaName);
             }
             return conn;

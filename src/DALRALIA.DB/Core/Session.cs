@@ -75,12 +75,14 @@ namespace DALRALIA.DB
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            bool timedOut;
             lock (this)
             {
-                if ((DateTime.Now - this.startTime) > Timeout)
-                    if (OnTimeout != null)
-                        OnTimeout(this, new EventArgs());
+                timedOut = (DateTime.Now - this.startTime) > Timeout;
             }
+            //在锁外触发, 以免与SessionCollection的锁顺序相反而死锁
+            if (timedOut && OnTimeout != null)
+                OnTimeout(this, new EventArgs());
         }
         /// <summary>
         /// 销毁资源

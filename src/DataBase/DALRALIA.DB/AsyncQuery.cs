@@ -41,7 +41,7 @@ namespace DALRALIA.DB
         {
             get
             {
-                if (_sessionID == null) return AsyncQueryStatus.None;
+                if (_sessionID == null) return queryEnd ? _status : AsyncQueryStatus.None;
                 if (_Timer == null) return AsyncQueryStatus.QueryProcessing;
 
                 return _status;
