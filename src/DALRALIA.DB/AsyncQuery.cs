@@ -52,7 +52,7 @@ namespace DALRALIA.DB
             }
         }
 
-        private bool _bussing =  false;
+        private bool _busy =  false;
         private AsyncQuery()
         {
             Status = AsyncQueryStatus.None;
@@ -83,12 +83,12 @@ namespace DALRALIA.DB
         {
             try
             {
-                if (_bussing) return;  //防止嵌套上次调用还没有完成又开始调用
+                if (_busy) return;  //防止嵌套上次调用还没有完成又开始调用
                 QueryNext();
             }
             catch (Exception )
             { }
-            finally {_bussing = false;}
+            finally {_busy = false;}
 
         }
 
@@ -226,7 +226,7 @@ namespace DALRALIA.DB
             AsyncQueryStatus status = AsyncQueryStatus.None;
             try
             {
-                _bussing  = true;  //重入检查
+                _busy  = true;  //重入检查
                 bool re_thrown = false;
                 try
                 {

@@ -67,8 +67,8 @@ namespace DALRALIA.DB
     {
       try
       {
-        DbDataAdapter adapter2 = Adapter.CreateAdapterForQuery( /**auto build params is true */true, commandString, parameters);
-        return DbUtil.GetDataSet(adapter2, Adapter.Transaction);
+        DbDataAdapter adapter = Adapter.CreateAdapterForQuery( /**auto build params is true */true, commandString, parameters);
+        return DbUtil.GetDataSet(adapter, Adapter.Transaction);
       }
       catch (Exception ex)
       {
@@ -317,7 +317,7 @@ namespace DALRALIA.DB
         }
 
         //把SchemaTable的架构追加到查询集的架构上
-        var myDrso = (drso as DataReaderSessionObject); ;
+        var myDrso = (drso as DataReaderSessionObject);
 
         dataTable.Merge(myDrso.SchemaTable); //会复制架构
 

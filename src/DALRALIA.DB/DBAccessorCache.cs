@@ -9,7 +9,7 @@ namespace DALRALIA.DB
     {
         private static object lockCacheObject;
         private SortedList<string, DBA> _accessorsCache;
-        private static readonly DBAccessorCache _pool;
+        private static readonly DBAccessorCache _instance;
 
         private DBAccessorCache()
         {
@@ -19,7 +19,7 @@ namespace DALRALIA.DB
         static DBAccessorCache()
         {
             lockCacheObject = new object();
-            _pool = new DBAccessorCache();
+            _instance = new DBAccessorCache();
             Ready();
         }
 
@@ -61,7 +61,7 @@ namespace DALRALIA.DB
             if (string.IsNullOrEmpty(dbKeyName)) throw new NullReferenceException("Parameter:dbKeyName is null or empty!");
             lock (lockCacheObject)
             {
-                return _pool[dbKeyName];
+                return _instance[dbKeyName];
             }
         }
 
@@ -75,7 +75,7 @@ namespace DALRALIA.DB
             lock (lockCacheObject)
             {
                 string key = DBConnectionStrings.ConnStrings[idxOfConnectionStringName].Name;
-                return _pool[key];
+                return _instance[key];
             }
         }
 
@@ -83,8 +83,8 @@ namespace DALRALIA.DB
         {
             lock (lockCacheObject)
             {
-                if (_pool.Exists(dbaccessor)) return;
-                _pool.AddInCache(dbaccessor);
+                if (_instance.Exists(dbaccessor)) return;
+                _instance.AddInCache(dbaccessor);
             }
         }
 
@@ -92,11 +92,11 @@ namespace DALRALIA.DB
         {
             lock (lockCacheObject)
             {
-                if (_pool.Exists(dbKeyName)) return;
-                ConstructorInfo costructor = typeof(T).GetConstructor(new Type[] { typeof(string) });
-                T da = (T)costructor.Invoke(new object[] { dbKeyName });
+                if (_instance.Exists(dbKeyName)) return;
+                ConstructorInfo constructor = typeof(T).GetConstructor(new Type[] { typeof(string) });
+                T da = (T)constructor.Invoke(new object[] { dbKeyName });
                 var dba = new DBA(da);
-                _pool.AddInCache(dba);
+                _instance.AddInCache(dba);
             }
         }
 
@@ -104,10 +104,10 @@ namespace DALRALIA.DB
         {
             lock (lockCacheObject)
             {
-                if (_pool.Exists(dbKeyName)) return;
+                if (_instance.Exists(dbKeyName)) return;
                 var da = DBFactory.CreateAccess(dbKeyName);
                 var dba = new DBA(da);
-                _pool.AddInCache(dba);
+                _instance.AddInCache(dba);
             }
         }
 
@@ -125,10 +125,10 @@ namespace DALRALIA.DB
                     {
                         DBConnectionStrings.ConnStrings.Add(new ConnectionStringSettings(conn.Name, conn.ConnectionString, conn.ProviderName));
                     }
-                    if (_pool.Exists(conn.Name)) continue;
+                    if (_instance.Exists(conn.Name)) continue;
                     var da = DBFactory.CreateAccess(conn.Name);
                     var dba = new DBA(da);
-                    _pool.AddInCache(dba);
+                    _instance.AddInCache(dba);
                 }
             }
         }

@@ -229,7 +229,7 @@ namespace DALRALIA.DB
         private static Dictionary<string, DBAdapter> adapters = new Dictionary<string, DBAdapter>();
 
         /// <summary>
-        /// 连接池单仟
+        /// 连接池单例
         /// </summary>
         public static DBConnectionPool Instance
         {
@@ -403,7 +403,7 @@ System.Timers.ElapsedEventArgs e)
                     DbConnectionInfo connInfo;
                     DateTime now = DateTime.Now;
 
-                    DateTime ticks = now;
+                    DateTime createTime = now;
 
                     try
                     {
@@ -415,10 +415,10 @@ System.Timers.ElapsedEventArgs e)
                             i--;
                             connInfo = dbConnInfos[i];
 
-                            ticks = connInfo.CreateTimeTicks;
+                            createTime = connInfo.CreateTime;
                             conn = connInfo.Connection;
 
-                            TimeSpan ts = now - ticks;
+                            TimeSpan ts = now - createTime;
 
                             try
                             {
@@ -550,7 +550,7 @@ System.Timers.ElapsedEventArgs e)
         /// <summary>
         /// 连接对象创建时间属性。
         /// </summary>
-        public DateTime CreateTimeTicks
+        public DateTime CreateTime
         {
             get;
             set;
@@ -562,13 +562,13 @@ System.Timers.ElapsedEventArgs e)
         /// </summary>
         /// <param name="connStrName">连接字符串名</param>
         /// <param name="conn">连接对象</param>
-        /// <param name="createTimeTicks">连接对象创建时间</param>
-        public DbConnectionInfo(string connStrName, DbConnection conn, DateTime createTimeTicks)
+        /// <param name="createTime">连接对象创建时间</param>
+        public DbConnectionInfo(string connStrName, DbConnection conn, DateTime createTime)
         {
             this.ID = Guid.NewGuid().ToString();
             this.ConnectionStringName = connStrName;
             this.Connection = conn;
-            this.CreateTimeTicks = createTimeTicks;
+            this.CreateTime = createTime;
 
         }
     }

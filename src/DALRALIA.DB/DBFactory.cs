@@ -41,37 +41,37 @@ namespace DALRALIA.DB
     static Dictionary<DBType, Func<string, DBAccess>> dicOfHowToCreateAccess;
     #endregion
 
-    static bool _user_wcf = false;
+    static bool _use_wcf = false;
 
     static string _wcf_db_server_full_address;
 
     /// <summary>
-    /// 当前是否适用WCF访问数据库,外部的实用性是这样:如果 userWcf=true, 那么不管你传递什么样的providerName名,都将适用WCF方式
+    /// 当前是否适用WCF访问数据库,外部的实用性是这样:如果 useWcf=true, 那么不管你传递什么样的providerName名,都将适用WCF方式
     /// 否则providerName名会起作用
     /// </summary>
     public static string WCF_DB_SERVER_FULL_ADDRESS
     {
       get { return _wcf_db_server_full_address; } set { _wcf_db_server_full_address = value; }
     }
-    public static void UseWCF(bool userWcf)
+    public static void UseWCF(bool useWcf)
     {
-      _user_wcf = userWcf;
+      _use_wcf = useWcf;
     }
     public static bool WcfEnabled
     {
-      get { return _user_wcf; }
+      get { return _use_wcf; }
     }
 
     public static DBType GetDbType(string providerName)
     {
-      if (providerName == providerOfSqlServer && _user_wcf == false) return DBType.SqlServer;
-      else if (providerName == providerOfMsOracleClient && _user_wcf == false) return DBType.MSOracle;
-      else if (providerName == providerOfOleDb && _user_wcf == false) return DBType.Access;
-      else if (providerName == providerOfOracleODAC && _user_wcf == false) return DBType.OracleDataAccess;
-      else if (providerName == providerOfManagedOracleDataAccess && _user_wcf == false) return DBType.OraManagedDataAccess;
-      else if (providerName == providerOfMySql && _user_wcf == false) return DBType.MySql;
-      else if (providerName == providerOfSqlLite && _user_wcf == false) return DBType.SQLite;
-      else if (providerName == providerOfWcf || _user_wcf == true) return DBType.WCF;
+      if (providerName == providerOfSqlServer && _use_wcf == false) return DBType.SqlServer;
+      else if (providerName == providerOfMsOracleClient && _use_wcf == false) return DBType.MSOracle;
+      else if (providerName == providerOfOleDb && _use_wcf == false) return DBType.Access;
+      else if (providerName == providerOfOracleODAC && _use_wcf == false) return DBType.OracleDataAccess;
+      else if (providerName == providerOfManagedOracleDataAccess && _use_wcf == false) return DBType.OraManagedDataAccess;
+      else if (providerName == providerOfMySql && _use_wcf == false) return DBType.MySql;
+      else if (providerName == providerOfSqlLite && _use_wcf == false) return DBType.SQLite;
+      else if (providerName == providerOfWcf || _use_wcf == true) return DBType.WCF;
       else return DBType.UNKNOWN;
     }
 
@@ -168,8 +168,8 @@ namespace DALRALIA.DB
         {
           try
           {
-            Action<DbDataAdapter> me = dicOfHowToBuildCommands[dbType];
-            me.Invoke(adapter);
+            Action<DbDataAdapter> build = dicOfHowToBuildCommands[dbType];
+            build.Invoke(adapter);
           }
           catch { throw new NotImplementedException(msg); }
         }
@@ -204,8 +204,8 @@ namespace DALRALIA.DB
         {
           try
           {
-            Action<DbCommand> me = dicOfHowToDeriveProcedureParameters[dbType];
-            me.Invoke(cmd);
+            Action<DbCommand> derive = dicOfHowToDeriveProcedureParameters[dbType];
+            derive.Invoke(cmd);
           }
           catch { throw new NotImplementedException(msg); }
         }

@@ -468,7 +468,7 @@ namespace DALRALIA.DB
             List<string> sqlBlocks = new List<string>();
 
             StringBuilder cmdParser = new StringBuilder(cmd.Trim('\r', '\n').Trim('\r', '\n'));
-            StringBuilder sqlBlcok = new StringBuilder();
+            StringBuilder sqlBlock = new StringBuilder();
 
             //统一交互换行符
             cmdParser = cmdParser.Replace("\r\n", "\n");
@@ -479,27 +479,27 @@ namespace DALRALIA.DB
             {
                 if (string.IsNullOrWhiteSpace(line))
                 {
-                    if (sqlBlcok.Length > 1)
+                    if (sqlBlock.Length > 1)
                     {
-                        if (sqlBlcok.ToString().Replace(" ", "").TrimEnd('\r', '\n', '\0').ToUpper().EndsWith("END;"))
-                            sqlBlocks.Add(sqlBlcok.ToString().TrimEnd('\r', '\n', '\0'));
+                        if (sqlBlock.ToString().Replace(" ", "").TrimEnd('\r', '\n', '\0').ToUpper().EndsWith("END;"))
+                            sqlBlocks.Add(sqlBlock.ToString().TrimEnd('\r', '\n', '\0'));
                         else
-                            sqlBlocks.Add(sqlBlcok.ToString().TrimEnd('\r', '\n', ';', '\0'));
+                            sqlBlocks.Add(sqlBlock.ToString().TrimEnd('\r', '\n', ';', '\0'));
                     }
-                    sqlBlcok.Clear();
+                    sqlBlock.Clear();
                 }
                 else
                 {
-                    sqlBlcok.AppendLine(string.Format(" {0}", line));
+                    sqlBlock.AppendLine(string.Format(" {0}", line));
                 }
             }
 
-            if (sqlBlcok.Length > 1)
+            if (sqlBlock.Length > 1)
             {
-                if (sqlBlcok.ToString().Replace(" ", "").TrimEnd('\r', '\n', '\0').ToUpper().EndsWith("END;"))
-                    sqlBlocks.Add(sqlBlcok.ToString().TrimEnd('\r', '\n', '\0'));
+                if (sqlBlock.ToString().Replace(" ", "").TrimEnd('\r', '\n', '\0').ToUpper().EndsWith("END;"))
+                    sqlBlocks.Add(sqlBlock.ToString().TrimEnd('\r', '\n', '\0'));
                 else
-                    sqlBlocks.Add(sqlBlcok.ToString().TrimEnd('\r', '\n', ';', '\0'));
+                    sqlBlocks.Add(sqlBlock.ToString().TrimEnd('\r', '\n', ';', '\0'));
             }
             return sqlBlocks;
         }

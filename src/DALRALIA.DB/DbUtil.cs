@@ -31,7 +31,7 @@ namespace DALRALIA.DB {
 
     public const string C_TABLESELECT = "SELECT * FROM {0}";
 
-    public const string OracleConnectStringPatern = @"Data Source={0};User Id={1};Password={2};Integrated Security=no;Unicode=True;";
+    public const string OracleConnectionStringPattern = @"Data Source={0};User Id={1};Password={2};Integrated Security=no;Unicode=True;";
     public const string OracleTNSConnectionStringPattern = @"Data Source=(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST={0})(PORT={1}))(CONNECT_DATA=(SERVICE_NAME={2})));User ID={3};Password={4};";
     public const string SQLServerConnectionStringPattern = @"Data Source={0};Initial Catalog={1};User Id={2};Password={3};";
     public const string AccessODBCConnectionStringPattern = @"Driver={Microsoft Access Driver (*.mdb)};Dbq={0};Uid={1};Pwd={2};";
@@ -48,10 +48,10 @@ namespace DALRALIA.DB {
     }
 
     public static string EFConnStrToConnectionString(this string efConnString) {
-      var efbuider = new DbConnectionStringBuilder();
-      efbuider.ConnectionString = efConnString;
-      if (efbuider.ContainsKey("provider connection string")) {
-        return efbuider["provider connection string"].ToString();
+      var efBuilder = new DbConnectionStringBuilder();
+      efBuilder.ConnectionString = efConnString;
+      if (efBuilder.ContainsKey("provider connection string")) {
+        return efBuilder["provider connection string"].ToString();
       } else return efConnString;
     }
 
@@ -59,10 +59,10 @@ namespace DALRALIA.DB {
 
     #region "Core Methods"
 
-    public static DbConnectionStringBuilder BuildODACConnectionString(DbProviderFactory dbProvidFactory, string userID, string password, string dataSource) {
+    public static DbConnectionStringBuilder BuildODACConnectionString(DbProviderFactory dbProviderFactory, string userID, string password, string dataSource) {
       try {
-        var mConnString = string.Format(OracleConnectStringPatern, dataSource, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnString = string.Format(OracleConnectionStringPattern, dataSource, userID, password);
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -70,10 +70,10 @@ namespace DALRALIA.DB {
       }
     }
 
-    public static DbConnectionStringBuilder BuildODACConnctStringByTNS(DbProviderFactory dbProvidFactory, string host, string port, string serverName, string userID, string password) {
+    public static DbConnectionStringBuilder BuildODACConnectionStringByTNS(DbProviderFactory dbProviderFactory, string host, string port, string serverName, string userID, string password) {
       try {
         var mConnString = string.Format(OracleTNSConnectionStringPattern, host, port, serverName, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -81,10 +81,10 @@ namespace DALRALIA.DB {
       }
     }
 
-    public static DbConnectionStringBuilder BuildMSOraConnctionString(DbProviderFactory dbProvidFactory, string dataSource, string userID, string password) {
+    public static DbConnectionStringBuilder BuildMSOraConnectionString(DbProviderFactory dbProviderFactory, string dataSource, string userID, string password) {
       try {
-        var mConnString = string.Format(OracleConnectStringPatern, dataSource, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnString = string.Format(OracleConnectionStringPattern, dataSource, userID, password);
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -92,10 +92,10 @@ namespace DALRALIA.DB {
       }
     }
 
-    public static DbConnectionStringBuilder BuildMSSQLConnctionString(DbProviderFactory dbProvidFactory, string sqlServerName, string database, string userID, string password) {
+    public static DbConnectionStringBuilder BuildMSSQLConnectionString(DbProviderFactory dbProviderFactory, string sqlServerName, string database, string userID, string password) {
       try {
         var mConnString = string.Format(SQLServerConnectionStringPattern, sqlServerName, database, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -103,10 +103,10 @@ namespace DALRALIA.DB {
       }
     }
 
-    public static DbConnectionStringBuilder BuildAccessOLEConnectionString(DbProviderFactory dbProvidFactory, string dbFilePath, string userID, string password) {
+    public static DbConnectionStringBuilder BuildAccessOLEConnectionString(DbProviderFactory dbProviderFactory, string dbFilePath, string userID, string password) {
       try {
         var mConnString = string.Format(AccessOLEConnectionStringPattern, dbFilePath, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -114,10 +114,10 @@ namespace DALRALIA.DB {
       }
     }
 
-    public static DbConnectionStringBuilder BuildAccessODBCConnectionString(DbProviderFactory dbProvidFactory, string dbFilePath, string userID, string password) {
+    public static DbConnectionStringBuilder BuildAccessODBCConnectionString(DbProviderFactory dbProviderFactory, string dbFilePath, string userID, string password) {
       try {
         var mConnString = string.Format(AccessODBCConnectionStringPattern.Replace("{Microsoft Access Driver (*.mdb)}", "{{Microsoft Access Driver (*.mdb)}}"), dbFilePath, userID, password);
-        var mConnectionStringBuilder = dbProvidFactory.CreateConnectionStringBuilder();
+        var mConnectionStringBuilder = dbProviderFactory.CreateConnectionStringBuilder();
         mConnectionStringBuilder.ConnectionString = mConnString;
         return mConnectionStringBuilder;
       } catch (Exception mex) {
@@ -198,11 +198,11 @@ namespace DALRALIA.DB {
         mMatchCollection = mReg.Matches(mCommandText);
 
         mCommandString = mReg.Replace(mCommandText, delegate (Match match) {
-          var mParamterName = match.Groups["ParamNumber"].Value;
+          var mParameterName = match.Groups["ParamNumber"].Value;
           var mNotNullFilterString = match.Groups["NotNullFilterString"].Value;
           var mNullFilterString = match.Groups["NullFilterString"].Value;
           var mReplaceStr = mNullFilterString;// default nullFilter
-          if (paramValues.ContainsKey(mParamterName) && paramValues[mParamterName] != null && paramValues[mParamterName] != DBNull.Value) {
+          if (paramValues.ContainsKey(mParameterName) && paramValues[mParameterName] != null && paramValues[mParameterName] != DBNull.Value) {
             mReplaceStr = mNotNullFilterString;
           }
           return mReplaceStr;
@@ -293,11 +293,11 @@ namespace DALRALIA.DB {
         mMatchCollection = mReg.Matches(mCommandText);
 
         mCommandString = mReg.Replace(mCommandText, delegate (Match match) {
-          var mParamterName = match.Groups["ParamNumber"].Value;
+          var mParameterName = match.Groups["ParamNumber"].Value;
           var mNotNullFilterString = match.Groups["NotNullFilterString"].Value;
           var mNullFilterString = match.Groups["NullFilterString"].Value;
           var mReplaceStr = mNullFilterString;// default nullFilter
-          if (paramValues.ContainsKey(mParamterName) && paramValues[mParamterName] != null && paramValues[mParamterName] != DBNull.Value && !string.IsNullOrEmpty(paramValues[mParamterName].ToString())) {
+          if (paramValues.ContainsKey(mParameterName) && paramValues[mParameterName] != null && paramValues[mParameterName] != DBNull.Value && !string.IsNullOrEmpty(paramValues[mParameterName].ToString())) {
             mReplaceStr = mNotNullFilterString;
           }
           return mReplaceStr;
@@ -399,32 +399,32 @@ namespace DALRALIA.DB {
       }));
     }
 
-    public static string FillValueForInParam(string cmd, DbParameter[] paramters) {
+    public static string FillValueForInParam(string cmd, DbParameter[] parameters) {
       var mCmdLoopStr = cmd;
       const string INPREFIX = "IN (:{0})";
-      const string INOraPREFIX = "IN (@{0})";
-      const string NotIN1PREFIX = "(:{0})";
-      const string NotInO1raPREFIX = "(@{0})";
+      const string INSQLSERVERPREFIX = "IN (@{0})";
+      const string LISTPREFIX = "(:{0})";
+      const string LISTSQLSERVERPREFIX = "(@{0})";
 
       var mConvertstr = cmd;
 
-      var mProcessStrInloop = string.Empty;
-      var mProcessStrInSQLora = string.Empty;
-      var mProcessStrInSQL2 = string.Empty;
-      var mProcessStrInSQL2ora = string.Empty;
+      var mInString = string.Empty;
+      var mInSqlServerString = string.Empty;
+      var mListString = string.Empty;
+      var mListSqlServerString = string.Empty;
 
       #region replace param in sql de
 
-      foreach (var mParam in paramters) {
+      foreach (var mParam in parameters) {
         if (mParam.Value == null || mParam.Value == DBNull.Value) {
           continue;
         }
-        mProcessStrInloop = string.Format(INPREFIX, mParam.ParameterName);
-        mProcessStrInSQLora = string.Format(INOraPREFIX, mParam.ParameterName);
-        mProcessStrInSQL2 = string.Format(NotIN1PREFIX, mParam.ParameterName);
-        mProcessStrInSQL2ora = string.Format(NotInO1raPREFIX, mParam.ParameterName);
+        mInString = string.Format(INPREFIX, mParam.ParameterName);
+        mInSqlServerString = string.Format(INSQLSERVERPREFIX, mParam.ParameterName);
+        mListString = string.Format(LISTPREFIX, mParam.ParameterName);
+        mListSqlServerString = string.Format(LISTSQLSERVERPREFIX, mParam.ParameterName);
 
-        if (mCmdLoopStr.Contains(mProcessStrInloop) || mCmdLoopStr.Contains(mProcessStrInSQLora)) {
+        if (mCmdLoopStr.Contains(mInString) || mCmdLoopStr.Contains(mInSqlServerString)) {
           #region Make New sql string
 
           var mParamSegment = mParam.Value.ToString()
@@ -494,10 +494,10 @@ namespace DALRALIA.DB {
           }
 
           mConvertstr = mConvertstr
-            .Replace(mProcessStrInloop, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQLora, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQL2, " (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQL2ora, " (" + mParamSegment + ") ")
+            .Replace(mInString, " IN (" + mParamSegment + ") ")
+            .Replace(mInSqlServerString, " IN (" + mParamSegment + ") ")
+            .Replace(mListString, " (" + mParamSegment + ") ")
+            .Replace(mListSqlServerString, " (" + mParamSegment + ") ")
             ;
 
           #endregion Make New sql string
@@ -512,32 +512,32 @@ namespace DALRALIA.DB {
     public static string FillValueForInParam(string cmd, SortedList<string, object> paramValues) {
       var mCmdLoopStr = cmd;
       const string INPREFIX = "IN (:{0})";
-      const string INORACLEPREFIX = "IN (@{0})";
+      const string INSQLSERVERPREFIX = "IN (@{0})";
       const string INPREFIXNoSpace = "IN(:{0})";
-      const string INORACLEPREFIXNoSpace = "IN(@{0})";
+      const string INSQLSERVERPREFIXNoSpace = "IN(@{0})";
 
       var mConvertstr = cmd;
 
-      var mProcessStrInloop = string.Empty;
-      var mProcessStrInSQL1 = string.Empty;
-      var mProcessStrInSQL2 = string.Empty;
+      var mInString = string.Empty;
+      var mInSqlServerString = string.Empty;
+      var mInNoSpaceString = string.Empty;
       var mParamSegment = string.Empty;
 
       #region replace param in sql de
 
-      for (var mRRow = 0; mRRow < paramValues.Count; mRRow++) {
-        if (paramValues.Values[mRRow] == null || paramValues.Values[mRRow] == DBNull.Value)
+      for (var mIndex = 0; mIndex < paramValues.Count; mIndex++) {
+        if (paramValues.Values[mIndex] == null || paramValues.Values[mIndex] == DBNull.Value)
           continue;
-        mProcessStrInloop = string.Format(INPREFIX, paramValues.Keys[mRRow]);
-        mProcessStrInSQL1 = string.Format(INORACLEPREFIX, paramValues.Keys[mRRow]);
-        mProcessStrInSQL2 = string.Format(INPREFIXNoSpace, paramValues.Keys[mRRow]);
-        var mProcessStrInORASQL2 = string.Format(INORACLEPREFIXNoSpace, paramValues.Keys[mRRow]);
-        if (mCmdLoopStr.Contains(mProcessStrInloop) || mCmdLoopStr.Contains(mProcessStrInSQL1) || mCmdLoopStr.Contains(mProcessStrInSQL2) || mCmdLoopStr.Contains(mProcessStrInORASQL2)) {
+        mInString = string.Format(INPREFIX, paramValues.Keys[mIndex]);
+        mInSqlServerString = string.Format(INSQLSERVERPREFIX, paramValues.Keys[mIndex]);
+        mInNoSpaceString = string.Format(INPREFIXNoSpace, paramValues.Keys[mIndex]);
+        var mInSqlServerNoSpaceString = string.Format(INSQLSERVERPREFIXNoSpace, paramValues.Keys[mIndex]);
+        if (mCmdLoopStr.Contains(mInString) || mCmdLoopStr.Contains(mInSqlServerString) || mCmdLoopStr.Contains(mInNoSpaceString) || mCmdLoopStr.Contains(mInSqlServerNoSpaceString)) {
           #region Make New sql string
 
-          mParamSegment = paramValues.Values[mRRow].ToString().Trim(new char[] { ',', '\'' });// *New Change \'\''
-          var mData = paramValues.Values[mRRow];
-          var mDataTye = paramValues.Values[mRRow].GetType();
+          mParamSegment = paramValues.Values[mIndex].ToString().Trim(new char[] { ',', '\'' });// *New Change \'\''
+          var mData = paramValues.Values[mIndex];
+          var mDataTye = paramValues.Values[mIndex].GetType();
           if (mData is IEnumerable<string>) {
             mParamSegment = "'" + String.Join("','", (mData as IEnumerable<string>).Select(mItem => mItem == null ? null : mItem.Replace("'", "''"))) + "'";
           }
@@ -584,10 +584,10 @@ namespace DALRALIA.DB {
           }
 
           mConvertstr = mConvertstr
-            .Replace(mProcessStrInloop, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQL1, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInSQL2, " IN (" + mParamSegment + ") ")
-            .Replace(mProcessStrInORASQL2, " IN (" + mParamSegment + ") ")
+            .Replace(mInString, " IN (" + mParamSegment + ") ")
+            .Replace(mInSqlServerString, " IN (" + mParamSegment + ") ")
+            .Replace(mInNoSpaceString, " IN (" + mParamSegment + ") ")
+            .Replace(mInSqlServerNoSpaceString, " IN (" + mParamSegment + ") ")
             ;
 
           #endregion Make New sql string

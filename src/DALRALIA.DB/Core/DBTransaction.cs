@@ -12,7 +12,7 @@ namespace DALRALIA.DB
     /// </summary>
     public class DBTransaction : IDisposable
     {
-        private const string Err_DBConnectionINotInitialized = "DB Connection is not initialized.";
+        private const string Err_DBConnectionNotInitialized = "DB Connection is not initialized.";
         private static Dictionary<string, DBTransaction> current = new Dictionary<string, DBTransaction>();
         private static ReaderWriterLockSlim readWriteLock = new ReaderWriterLockSlim();
 

@@ -51,9 +51,9 @@ namespace DALRALIA.DB
             }
         }
 
-        public static string GetScopeID(string sopeKeyGene)
+        public static string GetScopeID(string dbKeyName)
         {
-            return string.Format("{0}-{1}", sopeKeyGene, Thread.CurrentThread.GetHashCode());
+            return string.Format("{0}-{1}", dbKeyName, Thread.CurrentThread.GetHashCode());
         }
          
 

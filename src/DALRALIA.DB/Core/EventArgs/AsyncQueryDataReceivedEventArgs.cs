@@ -19,10 +19,10 @@ namespace DALRALIA.DB
         /// 构建指定参数的异步查询数据接收状态事件参数实例
         /// </summary>
         /// <param name="queryStatus">异步查询状态</param>
-        /// <param name="_receivedData">接收到的数据</param>
-        public AsyncQueryDataReceivedEventArgs(AsyncQueryStatus queryStatus,DataTable  _receivedData)
+        /// <param name="receivedData">接收到的数据</param>
+        public AsyncQueryDataReceivedEventArgs(AsyncQueryStatus queryStatus,DataTable  receivedData)
         {
-            ReceivedData = _receivedData;
+            ReceivedData = receivedData;
             QueryResult = queryStatus;
         }
     }

@@ -17,12 +17,12 @@ namespace DALRALIA.DB
         /// <summary>
         /// 构建指定参数的异步查询状态变化参数实例
         /// </summary>
-        /// <param name="_oldStatus">改变前的状态</param>
-        /// <param name="_newStatus">改变后的状态</param>
-        public AsyncQueryStatusChangedEventArgs(AsyncQueryStatus _oldStatus,AsyncQueryStatus _newStatus)
+        /// <param name="oldStatus">改变前的状态</param>
+        /// <param name="newStatus">改变后的状态</param>
+        public AsyncQueryStatusChangedEventArgs(AsyncQueryStatus oldStatus,AsyncQueryStatus newStatus)
         {
-            OldStatus = _oldStatus;
-            NewStatus = _newStatus;
+            OldStatus = oldStatus;
+            NewStatus = newStatus;
         }
     }
 }
