@@ -127,7 +127,6 @@ namespace DALRALIA.DB
         {
             if (StatusChanged != null)
             {
-                AsyncQueryStatus status = Status;
                 StatusChanged(this, new AsyncQueryStatusChangedEventArgs(oldStatus, Status));
             }
         }
@@ -245,7 +244,7 @@ namespace DALRALIA.DB
                         }
                     }
                     DataTable dtResult = new DataTable();
-                    DataColumn colSessionId = dtResult.Columns.Add("~SESSION_ID~", typeof(string));
+                    DataColumn colSessionId = dtResult.Columns.Add(DBPublic.COL_QUERY_SESSION_ID, typeof(string));
                     colSessionId.DefaultValue = _sessionID.Value.ToString();
 
                     status = AsyncQueryStatus.QueryProcessing;

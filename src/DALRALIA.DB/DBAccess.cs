@@ -116,7 +116,7 @@ namespace DALRALIA.DB
       {
         string sCommand = commandString;
         sCommand = sCommand.Replace("WHERE", "WHERE 1=2 AND ").Replace("where", "WHERE 1=2 AND ");
-        DbDataAdapter adapter = Adapter.CreateAdapterForQuery(true, string.Format("SELECT * FROM ({0}) V WHERE 1=2", sCommand), parameters);
+        DbDataAdapter adapter = Adapter.CreateAdapterForQuery(true, string.Format(DbUtil.C_TABLESCHEMA_SELECT, sCommand), parameters);
         return DbUtil.GetDataSet(adapter, Adapter.Transaction);
       }
       catch (Exception ex)
@@ -130,7 +130,7 @@ namespace DALRALIA.DB
       {
         string sCommand = commandString;
         sCommand = sCommand.Replace("WHERE", "WHERE 1=2 AND ").Replace("where", "WHERE 1=2 AND ");
-        DbDataAdapter adapter = Adapter.CreateAdapterForQuery(string.Format("SELECT * FROM ({0}) V WHERE 1=2", sCommand), parameters);
+        DbDataAdapter adapter = Adapter.CreateAdapterForQuery(string.Format(DbUtil.C_TABLESCHEMA_SELECT, sCommand), parameters);
         return DbUtil.GetDataSet(adapter, Adapter.Transaction);
       }
       catch (Exception ex)
@@ -204,7 +204,7 @@ namespace DALRALIA.DB
     public virtual int UpdateDataSet(DataSet dataset, string dbTableName)
     {
       string sTableName = string.IsNullOrWhiteSpace(dbTableName) ? dataset.Tables[0].TableName : dbTableName;
-      DbDataAdapter adapter = Adapter.CreateFullDataAdapter( /**auto build params is true */true, string.Format("SELECT * FROM {0}", sTableName));
+      DbDataAdapter adapter = Adapter.CreateFullDataAdapter( /**auto build params is true */true, string.Format(DbUtil.C_TABLESELECT, sTableName));
       return DbUtil.UpdateDataSet(dataset, sTableName, adapter, Adapter.Transaction);
     }
     public virtual int UpdateDataSet(DataSet dataset, string dbTableName, string commandString, params KeyValuePair<string, object>[] parameters)

@@ -213,8 +213,7 @@ namespace DALRALIA.DB
         public virtual DbCommand CreateCommand(string commandString, CommandType cmdType, DbParameter[] parameters)
         {
             DbConnection conn = Connection;
-            DbCommand command = null;
-            command = CreateCommand(conn);
+            DbCommand command = CreateCommand(conn);
             command.CommandText = commandString;
             command.CommandTimeout = 1800;
             command.CommandType = cmdType;

@@ -52,7 +52,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         internal static DataSet GetDataSetSchema(this DbConnection conn, DbTransaction tran, string commandString, KeyValuePair<string, object>[] parameters)
         {
-            DbDataAdapter adapter = DbUtil.CreateAdapterForQuery(conn, tran, true, string.Format("SELECT * FROM ({0}) V WHERE 1=2", commandString), parameters);
+            DbDataAdapter adapter = DbUtil.CreateAdapterForQuery(conn, tran, true, string.Format(DbUtil.C_TABLESCHEMA_SELECT, commandString), parameters);
             return DbUtil.GetDataSet(adapter, tran);
         }
 
@@ -66,7 +66,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         internal static DataSet GetDataSetSchema(this DbConnection conn, DbTransaction tran, string commandString, DbParameter[] parameters)
         {
-            DbDataAdapter adapter = DbUtil.CreateAdapterForQuery(conn, tran, string.Format("SELECT * FROM ({0}) V WHERE 1=2", commandString), parameters);
+            DbDataAdapter adapter = DbUtil.CreateAdapterForQuery(conn, tran, string.Format(DbUtil.C_TABLESCHEMA_SELECT, commandString), parameters);
             return DbUtil.GetDataSet(adapter, tran);
         }
 
@@ -216,7 +216,7 @@ namespace DALRALIA.DB
         internal static int UpdateDataSet(this DbConnection conn, DbTransaction tran, DataSet dataset, string dbTableName)
         {
             string tableName = string.IsNullOrWhiteSpace(dbTableName) ? dataset.Tables[0].TableName : dbTableName;
-            DbDataAdapter adapter = DbUtil.CreateFullDataAdapter(conn, tran, true, string.Format("SELECT * FROM {0}", tableName), new KeyValuePair<string, object>[0]);
+            DbDataAdapter adapter = DbUtil.CreateFullDataAdapter(conn, tran, true, string.Format(DbUtil.C_TABLESELECT, tableName), new KeyValuePair<string, object>[0]);
             return DbUtil.UpdateDataSet(dataset, tableName, adapter, tran);
         }
 

@@ -318,8 +318,7 @@ namespace DALRALIA.DB
         {
             lock (instanceObj)
             {
-                DBAdapter ad = null;
-                ad = GetAdapter(adapter.DbConnectionStringName);
+                DBAdapter ad = GetAdapter(adapter.DbConnectionStringName);
                 if (ad == null)
                 {
                     adapters.Add(adapter.DbConnectionStringName, adapter);
@@ -335,7 +334,7 @@ namespace DALRALIA.DB
             {
                 foreach (KeyValuePair<string, DBAdapter> pair in adapters)
                 {
-                    if (pair.Key.ToString() == dbConnName)
+                    if (pair.Key == dbConnName)
                     {
                         ret = pair.Value;
                         break;
@@ -378,10 +377,7 @@ namespace DALRALIA.DB
         {
             lock (connections)
             {
-                DbConnection conn = null;
-                conn = CreateConnection(dbConnName);
-
-                return conn;
+                return CreateConnection(dbConnName);
             }
         }
         #endregion

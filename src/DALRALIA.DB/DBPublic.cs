@@ -320,8 +320,7 @@ namespace DALRALIA.DB
             {
                 pairList.Add(new KeyValuePair<string, object>(colName_VUPDATE_BY, userName));
             }
-            KeyValuePair<string, object>[] ret = pairList.ToArray();
-            return ret;
+            return pairList.ToArray();
         }
         /// <summary>
         /// SQL语句传递参数按照约定(以DBType和parameterDataRow的栏位值为依据逐个判断是否需要填充参数值)

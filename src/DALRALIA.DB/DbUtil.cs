@@ -195,8 +195,6 @@ namespace DALRALIA.DB {
 
         var mReg = new Regex(HideForNullPattern);
 
-        mMatchCollection = mReg.Matches(mCommandText);
-
         mCommandString = mReg.Replace(mCommandText, delegate (Match match) {
           var mParameterName = match.Groups["ParamNumber"].Value;
           var mNotNullFilterString = match.Groups["NotNullFilterString"].Value;
@@ -217,13 +215,10 @@ namespace DALRALIA.DB {
 
       #region Add param
 
-      var mStringPattern = StringPattern;
-      var mParamPattern = ParamPattern;
-
-      var mParamReg = new Regex(mStringPattern);
+      var mParamReg = new Regex(StringPattern);
 
       mCommandString = mParamReg.Replace(mCommandString, "");
-      var mParamReg2 = new Regex(mParamPattern);
+      var mParamReg2 = new Regex(ParamPattern);
 
       mMatchCollection = mParamReg2.Matches(mCommandString);
 
@@ -234,8 +229,7 @@ namespace DALRALIA.DB {
 
         #region if in select 'date' filter
 
-        bool mIsParamItem;
-        mIsParamItem = true;
+        bool mIsParamItem = true;
         foreach (var mItem in mParamInSQLStringList) {
           if (mItem.Contains(mParamName)) {
             mIsParamItem = false;
@@ -290,8 +284,6 @@ namespace DALRALIA.DB {
 
         var mReg = new Regex(HideForNullPattern);
 
-        mMatchCollection = mReg.Matches(mCommandText);
-
         mCommandString = mReg.Replace(mCommandText, delegate (Match match) {
           var mParameterName = match.Groups["ParamNumber"].Value;
           var mNotNullFilterString = match.Groups["NotNullFilterString"].Value;
@@ -312,13 +304,10 @@ namespace DALRALIA.DB {
 
       #region Add param
 
-      var mStringPattern = StringPattern;
-      var mParamPattern = parameterRegExpressPattern;
-
-      var mParamReg = new Regex(mStringPattern);
+      var mParamReg = new Regex(StringPattern);
 
       mCommandString = mParamReg.Replace(mCommandString, "");
-      var mParamReg2 = new Regex(mParamPattern);
+      var mParamReg2 = new Regex(parameterRegExpressPattern);
 
       mMatchCollection = mParamReg2.Matches(mCommandString);
 
@@ -329,8 +318,7 @@ namespace DALRALIA.DB {
 
         #region if in select 'date' filter
 
-        bool mIsParamItem;
-        mIsParamItem = true;
+        bool mIsParamItem = true;
         foreach (var mItem in mParamInSQLStringList) {
           if (mItem.Contains(mParamName)) {
             mIsParamItem = false;
@@ -372,8 +360,7 @@ namespace DALRALIA.DB {
     }
 
     public static void DeriveProcedureParameters(DbCommand command) {
-      var mCommandBuilder = command.GetType().Assembly;
-      var mTypes = mCommandBuilder.GetTypes();
+      var mTypes = command.GetType().Assembly.GetTypes();
       Type mCommandsBuilderInstanceType = null;
       foreach (var mType in mTypes) {
         if (mType.FullName.EndsWith("CommandBuilder") && mType.GetMethod("DeriveParameters", new[] { command.GetType() }) != null) {
@@ -400,7 +387,6 @@ namespace DALRALIA.DB {
     }
 
     public static string FillValueForInParam(string cmd, DbParameter[] parameters) {
-      var mCmdLoopStr = cmd;
       const string INPREFIX = "IN (:{0})";
       const string INSQLSERVERPREFIX = "IN (@{0})";
       const string LISTPREFIX = "(:{0})";
@@ -424,7 +410,7 @@ namespace DALRALIA.DB {
         mListString = string.Format(LISTPREFIX, mParam.ParameterName);
         mListSqlServerString = string.Format(LISTSQLSERVERPREFIX, mParam.ParameterName);
 
-        if (mCmdLoopStr.Contains(mInString) || mCmdLoopStr.Contains(mInSqlServerString)) {
+        if (cmd.Contains(mInString) || cmd.Contains(mInSqlServerString)) {
           #region Make New sql string
 
           var mParamSegment = mParam.Value.ToString()
@@ -510,7 +496,6 @@ namespace DALRALIA.DB {
     }
 
     public static string FillValueForInParam(string cmd, SortedList<string, object> paramValues) {
-      var mCmdLoopStr = cmd;
       const string INPREFIX = "IN (:{0})";
       const string INSQLSERVERPREFIX = "IN (@{0})";
       const string INPREFIXNoSpace = "IN(:{0})";
@@ -532,12 +517,11 @@ namespace DALRALIA.DB {
         mInSqlServerString = string.Format(INSQLSERVERPREFIX, paramValues.Keys[mIndex]);
         mInNoSpaceString = string.Format(INPREFIXNoSpace, paramValues.Keys[mIndex]);
         var mInSqlServerNoSpaceString = string.Format(INSQLSERVERPREFIXNoSpace, paramValues.Keys[mIndex]);
-        if (mCmdLoopStr.Contains(mInString) || mCmdLoopStr.Contains(mInSqlServerString) || mCmdLoopStr.Contains(mInNoSpaceString) || mCmdLoopStr.Contains(mInSqlServerNoSpaceString)) {
+        if (cmd.Contains(mInString) || cmd.Contains(mInSqlServerString) || cmd.Contains(mInNoSpaceString) || cmd.Contains(mInSqlServerNoSpaceString)) {
           #region Make New sql string
 
           mParamSegment = paramValues.Values[mIndex].ToString().Trim(new char[] { ',', '\'' });// *New Change \'\''
           var mData = paramValues.Values[mIndex];
-          var mDataTye = paramValues.Values[mIndex].GetType();
           if (mData is IEnumerable<string>) {
             mParamSegment = "'" + String.Join("','", (mData as IEnumerable<string>).Select(mItem => mItem == null ? null : mItem.Replace("'", "''"))) + "'";
           }
@@ -633,8 +617,7 @@ namespace DALRALIA.DB {
       var mReg = new Regex(StringPattern);
 
       mSqlCommand = mReg.Replace(mSqlCommand, "");
-      var mParaPattern = ParamPattern;
-      var mParaReg = new Regex(mParaPattern);
+      var mParaReg = new Regex(ParamPattern);
 
       mMatchCollection = mParaReg.Matches(mSqlCommand);
 

@@ -59,8 +59,7 @@ namespace DALRALIA.DB
         /// </summary>
         protected override DbCommand CreateCommand(DbConnection conn)
         {
-            var command = (conn as OracleConnection).CreateCommand();
-            return command;
+            return (conn as OracleConnection).CreateCommand();
         }
        
 

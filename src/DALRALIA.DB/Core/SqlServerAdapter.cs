@@ -34,8 +34,7 @@ namespace DALRALIA.DB
         /// </summary>
         protected override DbCommand CreateCommand(DbConnection conn)
         {
-            var command = (conn as SqlConnection).CreateCommand();
-            return command;
+            return (conn as SqlConnection).CreateCommand();
         }
 
         /// <summary>
