@@ -295,7 +295,7 @@ namespace DALRALIA.DB
     {
       try
       {
-        Object drso = this.Adapter.SessionList.GetSessionObject(sessionID);//取回时采用GetSessionObject而不是GetActiveSessinObject
+        DataReaderSessionObject drso = this.Adapter.SessionList.GetSessionObject(sessionID);//取回时采用GetSessionObject而不是GetActiveSessinObject
 
         DataSet ds = new DataSet();
         DataTable dataTable = ds.Tables.Add();
@@ -317,9 +317,7 @@ namespace DALRALIA.DB
         }
 
         //把SchemaTable的架构追加到查询集的架构上
-        var myDrso = (drso as DataReaderSessionObject);
-
-        dataTable.Merge(myDrso.SchemaTable); //会复制架构
+        dataTable.Merge(drso.SchemaTable); //会复制架构
 
         AsyncQueryStatus status = AsyncQueryStatus.QueryProcessing;
 
@@ -330,9 +328,9 @@ namespace DALRALIA.DB
         {
           try
           {
-            if (myDrso.DataReader.Read())
+            if (drso.DataReader.Read())
             {
-              myDrso.DataReader.GetValues(values); //读取物理的获取值操作是不能并发的，所以从服务器采用线程阻塞方式来获取数据!
+              drso.DataReader.GetValues(values); //读取物理的获取值操作是不能并发的，所以从服务器采用线程阻塞方式来获取数据!
               dataTable.Rows.Add(values);
             }
             else
