@@ -81,9 +81,9 @@ namespace DALRALIA.DB
 
         private void _Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            if (_busy) return;  //防止嵌套上次调用还没有完成又开始调用
             try
             {
-                if (_busy) return;  //防止嵌套上次调用还没有完成又开始调用
                 QueryNext();
             }
             catch (Exception )
@@ -189,33 +189,27 @@ namespace DALRALIA.DB
                 AsyncQueryStatus oldStatus = Status;
                 Status = AsyncQueryStatus.QueryEnd;
                 FireChangeStatus(oldStatus);
-                CloseSession();
             }
-            catch (Exception )
+            finally
             {
+                CloseSession();
             }
         }
         public void Resume()
         {
-            try
-            {
-                AsyncQueryStatus oldStatus = Status;
-                Status = AsyncQueryStatus.QueryProcessing;
-                if (_sessionID == null) throw new Exception("Async query session has not been started.");
-                if (_Timer == null) throw new Exception("Async query has not been started.");
-                _Timer.Start();
-                FireChangeStatus(oldStatus);
-            }
-            catch (Exception )
-            {
-            }
+            AsyncQueryStatus oldStatus = Status;
+            if (_sessionID == null) throw new Exception("Async query session has not been started.");
+            if (_Timer == null) throw new Exception("Async query has not been started.");
+            Status = AsyncQueryStatus.QueryProcessing;
+            _Timer.Start();
+            FireChangeStatus(oldStatus);
         }
         public void Suspend()
         {
             AsyncQueryStatus oldStatus = Status;
-            Status = AsyncQueryStatus.Suspended;
             if (_sessionID == null) throw new Exception("Async query session has not been started.");
             if (_Timer == null) throw new Exception("Async query has not been started.");
+            Status = AsyncQueryStatus.Suspended;
             _Timer.Stop();
             FireChangeStatus(oldStatus);
         }
@@ -231,6 +225,7 @@ namespace DALRALIA.DB
                 {
                     StopTimer();
                     AsyncQueryStatus oldStatus = Status;
+                    if (queryEnd) return Status; //已结束或已中止, 不再重新开始查询
                     if (_sessionID == null)
                     {
                         try
@@ -306,7 +301,7 @@ namespace DALRALIA.DB
 
         public void Dispose()
         {
-            StopTimer();
+            CloseSession();
             if (_Timer != null) _Timer.Dispose();
         }
 

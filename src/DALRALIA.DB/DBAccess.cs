@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 
 namespace DALRALIA.DB
 {
@@ -115,7 +116,7 @@ namespace DALRALIA.DB
       try
       {
         string sCommand = commandString;
-        sCommand = sCommand.Replace("WHERE", "WHERE 1=2 AND ").Replace("where", "WHERE 1=2 AND ");
+        sCommand = Regex.Replace(sCommand, @"\bWHERE\b", "WHERE 1=2 AND ", RegexOptions.IgnoreCase);
         DbDataAdapter adapter = Adapter.CreateAdapterForQuery(true, string.Format(DbUtil.C_TABLESCHEMA_SELECT, sCommand), parameters);
         return DbUtil.GetDataSet(adapter, Adapter.Transaction);
       }
@@ -129,7 +130,7 @@ namespace DALRALIA.DB
       try
       {
         string sCommand = commandString;
-        sCommand = sCommand.Replace("WHERE", "WHERE 1=2 AND ").Replace("where", "WHERE 1=2 AND ");
+        sCommand = Regex.Replace(sCommand, @"\bWHERE\b", "WHERE 1=2 AND ", RegexOptions.IgnoreCase);
         DbDataAdapter adapter = Adapter.CreateAdapterForQuery(string.Format(DbUtil.C_TABLESCHEMA_SELECT, sCommand), parameters);
         return DbUtil.GetDataSet(adapter, Adapter.Transaction);
       }

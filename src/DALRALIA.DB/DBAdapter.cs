@@ -65,9 +65,9 @@ namespace DALRALIA.DB
                     if (string.IsNullOrWhiteSpace(connstr)) throw new Exception(string.Format("根据{0}未找到对应的数据库连接字符串!", DbConnectionStringName));
                     return DbUtil.EFConnStrToConnectionString(connstr);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    throw new Exception(string.Format("根据{0}未找到对应的数据库连接字符串!", DbConnectionStringName));
+                    throw new Exception(ex.Message, ex);
                 }
             }
         }

@@ -180,9 +180,9 @@ namespace DALRALIA.DB
                 else
                     return schema;
             }
-            catch
+            catch (Exception ex)
             {
-                throw new Exception("未配置数据库连接信息!");
+                throw new Exception("未配置数据库连接信息!", ex);
             }
         }
 
@@ -297,6 +297,7 @@ namespace DALRALIA.DB
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

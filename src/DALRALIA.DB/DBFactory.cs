@@ -137,7 +137,7 @@ namespace DALRALIA.DB
           Func<DbConnection, DbDataAdapter> fun = dicOfHowToCreateAdapters[dbType];
           return fun.Invoke(conn);
         }
-        catch { throw new NotImplementedException(msg); }
+        catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
       }
     }
 
@@ -171,7 +171,7 @@ namespace DALRALIA.DB
             Action<DbDataAdapter> build = dicOfHowToBuildCommands[dbType];
             build.Invoke(adapter);
           }
-          catch { throw new NotImplementedException(msg); }
+          catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
         }
       }
 
@@ -207,7 +207,7 @@ namespace DALRALIA.DB
             Action<DbCommand> derive = dicOfHowToDeriveProcedureParameters[dbType];
             derive.Invoke(cmd);
           }
-          catch { throw new NotImplementedException(msg); }
+          catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
         }
       }
     }
@@ -240,7 +240,7 @@ namespace DALRALIA.DB
           Func<string, DBAccess> fun = dicOfHowToCreateAccess[dbType];
           return fun.Invoke(dbConnectionStringName);
         }
-        catch { throw new NotImplementedException(msg); }
+        catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
       }
     }
     /// <summary>
@@ -268,7 +268,7 @@ namespace DALRALIA.DB
           Func<string, DBAccess> fun = dicOfHowToCreateAccess[dbType];
           return fun.Invoke(dbConnectionStringName);
         }
-        catch { throw new NotImplementedException(msg); }
+        catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
       }
     }
     /// <summary>
@@ -293,7 +293,7 @@ namespace DALRALIA.DB
           Func<string, DBAccess> fun = dicOfHowToCreateAccess[dbType];
           return fun.Invoke(dbConnectionStringName);
         }
-        catch { throw new NotImplementedException(msg); }
+        catch (KeyNotFoundException) { throw new NotImplementedException(msg); }
       }
     }
   }

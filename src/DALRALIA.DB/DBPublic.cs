@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace DALRALIA.DB
 {
@@ -53,7 +54,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         public static  bool isProcedure(this string cmd)
         {
-            string upper = cmd.ToUpper();
+            string upper = Regex.Replace(cmd.ToUpper(), @"\s", " ");
 
             if (upper.Contains("SELECT ")) return false;
             if (upper.Contains("INSERT ")) return false;
@@ -70,7 +71,7 @@ namespace DALRALIA.DB
         /// <returns></returns>
         public static bool isSelect(this string cmd)
         {
-            string upper = cmd.ToUpper();
+            string upper = Regex.Replace(cmd.ToUpper(), @"\s", " ");
             if (upper.Contains("SELECT ")) return true;
             return false;
         }

@@ -27,9 +27,9 @@ namespace DALRALIA.DB
       onDisposing = true;
       try
       {
-        SchemaTable.Clear();
-        DataReader.Close();
-        Connection.Close();
+        SchemaTable?.Clear();
+        DataReader?.Close();
+        Connection?.Close();
       }
       finally
       {

@@ -136,9 +136,11 @@ namespace DALRALIA.DB {
       mDBConnBuilder.ConnectionString = conn.ConnectionString;
       var mHost = mDBConnBuilder["Data Source"];
       var mUserName = mDBConnBuilder["User ID"];
+      mDBConnBuilder.TryGetValue("Initial Catalog", out var mCatalog);
       mDBConnBuilder.ConnectionString = dbConnectionString;
       var mDstHost = mDBConnBuilder["Data Source"];
       var mDstUserName = mDBConnBuilder["User ID"];
+      mDBConnBuilder.TryGetValue("Initial Catalog", out var mDstCatalog);
       if (mHost == null || mDstHost == null)
         return false;
       if (mHost.ToString() != mDstHost.ToString())
@@ -146,6 +148,8 @@ namespace DALRALIA.DB {
       if (mUserName == null || mDstUserName == null)
         return false;
       if (mUserName.ToString() != mDstUserName.ToString())
+        return false;
+      if (Convert.ToString(mCatalog) != Convert.ToString(mDstCatalog))
         return false;
       return true;
     }

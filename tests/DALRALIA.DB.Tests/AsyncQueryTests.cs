@@ -39,6 +39,12 @@ namespace DALRALIA.DB
             batch = Dba.GetAsyncQueryResult(expired, 2);
             Assert.Equal(AsyncQueryStatus.QueryEnd, batch.Status);
             Assert.Empty(batch.Result.Tables[0].Rows);
+
+            using (var conn = Open())
+            {
+                new DataReaderSessionObject { Connection = conn }.Dispose();
+                Assert.Equal(ConnectionState.Closed, conn.State);
+            }
         }
 
         [Fact]
@@ -110,6 +116,31 @@ namespace DALRALIA.DB
                 Assert.Equal(AsyncQueryStatus.QueryProcessing, query.QueryNext());
                 Assert.Equal(AsyncQueryStatus.QueryEnd, query.QueryNext());
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, ids);
+                Assert.Equal(AsyncQueryStatus.QueryEnd, query.Status);
+                Assert.Equal(AsyncQueryStatus.QueryEnd, query.QueryNext());
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, ids);
+            }
+        }
+
+        [Fact]
+        public void AbortAndDisposeCloseTheSessionAndResumeNeedsOne()
+        {
+            Items("T_ASYNC", 5);
+            Guid session = Guid.Empty;
+            using (var query = new AsyncQuery(2, Name))
+            {
+                query.DataReceived += (sender, e) => session = new Guid((string)e.ReceivedData.Columns[DBPublic.COL_QUERY_SESSION_ID].DefaultValue);
+                Assert.Throws<Exception>(() => query.Resume());
+                query.StartQuery(TimeSpan.FromMinutes(1), false, Sql, new[] { P("ID", 0) });
+                query.QueryNext();
+            }
+            Assert.Equal(AsyncQueryStatus.QueryEnd, Dba.GetAsyncQueryResult(session, 2).Status);
+
+            using (var query = new AsyncQuery(2, Name))
+            {
+                query.StartQuery(TimeSpan.FromMinutes(1), false, Sql, new[] { P("ID", 0) });
+                query.StatusChanged += (sender, e) => { throw new InvalidOperationException(); };
+                Assert.Throws<InvalidOperationException>(() => query.Abort());
                 Assert.Equal(AsyncQueryStatus.QueryEnd, query.Status);
             }
         }

@@ -104,6 +104,7 @@ namespace DALRALIA.DB
                 Assert.Equal(new[] { "ID", "NAME" }, ds.Tables[0].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal(typeof(int), ds.Tables[0].Columns["ID"].DataType);
             }
+            Assert.Equal("SOMEWHERE", Dba.ExecuteGetDataSetSchema("SELECT ID AS SOMEWHERE FROM T_SCHEMA").Tables[0].Columns[0].ColumnName);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.Linq;
 using Xunit;
@@ -21,6 +22,16 @@ namespace DALRALIA.DB
 
             DBConnectionStrings.Init("dal_second", Plain, "MySql.Data.MySqlClient");
             Assert.Equal(1, DBA.FromDb("dal_second").ExecuteScalar<int>("SELECT 1"));
+        }
+
+        [Fact]
+        public void MalformedConnectionStringsReportTheirCause()
+        {
+            DBConnectionStrings.Init("dal_no_user", "Server=127.0.0.1;User Id", "MySql.Data.MySqlClient");
+            Assert.IsType<IndexOutOfRangeException>(Assert.Throws<Exception>(() => DBConnectionStrings.GetSchemaName("dal_no_user")).InnerException);
+
+            DBConnectionStrings.Init("dal_unquoted", "Server=127.0.0.1;Password='dal", "MySql.Data.MySqlClient");
+            Assert.IsType<ArgumentException>(Assert.Throws<Exception>(() => new MySqlAdapter("dal_unquoted").ConnectionString).InnerException);
         }
 
         [Fact]

@@ -13,6 +13,8 @@ namespace DALRALIA.DB
             Assert.False("update T set A = 1".isProcedure());
             Assert.True("select * from T".isSelect());
             Assert.False("DELETE FROM T".isSelect());
+            Assert.False("SELECT\r\n  ID FROM T".isProcedure());
+            Assert.True("SELECT\tID FROM T".isSelect());
             Assert.True(DBPublic.IsOracle(DBType.OraManagedDataAccess));
             Assert.False(DBPublic.IsOracle(DBType.SqlServer));
             Assert.False(Dba.IsOracle());

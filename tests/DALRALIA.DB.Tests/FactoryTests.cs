@@ -32,6 +32,8 @@ namespace DALRALIA.DB
             }
 
             Assert.Throws<NotImplementedException>(() => DBFactory.CreateAccess("dal_odbc", "System.Data.Odbc"));
+            DBFactory.HowToCreateAccess(DBType.SQLite, name => { throw new ArgumentException(name); });
+            Assert.Throws<ArgumentException>(() => DBFactory.CreateAccess("dal_sqlite", "System.Data.SQLite"));
         }
 
         [Fact]

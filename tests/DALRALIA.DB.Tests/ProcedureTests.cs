@@ -34,6 +34,7 @@ namespace DALRALIA.DB
             {
                 Assert.Equal("item 2", conn.ExecuteProcedureByKeyValuePairs("P_NAME", P("@pid", 2))["@pname"]);
                 Assert.Equal("item 3", conn.ExecuteProcedure("P_NAME", P("@pid", 3))["@pname"]);
+                Assert.Throws<MySqlException>(() => conn.ExecuteProcedure("P_MISSING", P("@pid", 3)));
             }
         }
     }
