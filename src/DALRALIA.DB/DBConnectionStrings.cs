@@ -290,15 +290,8 @@ namespace DALRALIA.DB
         #region internal使用
         private void OpenConnection(DbConnection conn)
         {
-            try
-            {
-                if (conn.State != ConnectionState.Open)
-                    conn.Open();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            if (conn.State != ConnectionState.Open)
+                conn.Open();
         }
 
         private void CloseConnection(DbConnection conn)
